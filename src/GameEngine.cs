@@ -1229,8 +1229,8 @@ public class GameEngine : MonoBehaviour, MPUpdateListener {
 			} else if (!gameManager.hasVideo ()) {
 				gameManager.cacheVideo ();
 			}
-			float time = gameManager.getBestTimeForKey (currentLevel.levelKey);
-			string timeS = time != -1 ? formatTime (time) : "?";
+			float bestTime = gameManager.getBestTimeForKey (currentLevel.levelKey);
+			string timeS = bestTime != -1 ? formatTime (bestTime) : "?";
 			guiController.showLostPanel (timeS, nextAvailable, propose, currentLevel.levelTitle);
 		}
 	}
