@@ -1453,6 +1453,7 @@ public class GameEngine : MonoBehaviour, MPUpdateListener {
 
 	//leaderboard
 	protected void sendCurrentPointResult(string tableId, int res) {
+		GameServices.reportScore (tableId, res);
 	}
 
 	protected int getStarsNumber(float time) {
