@@ -726,6 +726,10 @@ public class GameEngine : MonoBehaviour, MPUpdateListener {
 	}
 
 	void Update () {
+		// The confirmation timeout and the countdown run in every state: the side waiting for a
+		// confirmation is PAUSED, and the countdown is COUNTING, both outside the in-game branch.
+		handleWaitForConfirmation ();
+		handleCounting ();
 		if (isInMainMenu ()) {
 			animateTapToPlay ();
 			checkSwitchMainMenu ();
@@ -747,12 +751,10 @@ public class GameEngine : MonoBehaviour, MPUpdateListener {
 				}
 			}
 		} else if (isInGame ()) {
-			// Per-frame order in game: confirmation timeout, environment, countdown, the wait for
-			// the first press, then input, level logic, timer and camera while playing.
-			handleWaitForConfirmation ();
+			// Per-frame order in game: environment, the wait for the first press, then input, level
+			// logic, timer and camera while playing.
 			waiting = waitingForStart ();
 			handleEnvironment (waiting);
-			handleCounting ();
 			if (waiting) {
 				handleFollow ();
 				if (shouldStartGame ()) {
