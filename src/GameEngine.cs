@@ -1338,9 +1338,6 @@ public class GameEngine : MonoBehaviour, MPUpdateListener {
 				} else if (gameManager.getCurrentLevelIndex () == 51) {
 					unlockAchievement (AchievementId.LEVELS52);
 				}
-				if (gameManager.allFinishedWith3Stars ()) {
-					unlockAchievement (AchievementId.ALL_3_STARS);
-				}
 			}
 		}
 		// The final position is sent once more so the opponent sees the finish. A win is counted
@@ -1387,6 +1384,10 @@ public class GameEngine : MonoBehaviour, MPUpdateListener {
 			// change.
 			if (gameManager.setCurrentLevelCompleted (currentStars)) {
 				updateLevelButtonStars (gameManager.getCurrentLevelIndex (), gameManager.getCurrentLevelType (), true, currentStars);
+				// All levels with 3 stars is checked once this level's stars are stored.
+				if (gameManager.allFinishedWith3Stars ()) {
+					unlockAchievement (AchievementId.ALL_3_STARS);
+				}
 			}
 			levelsSelectHandler.enableNextLevel (gameManager.getCurrentLevelIndex (), gameManager.getCurrentLevelType ());
 			guiController.showLevelFinished (formatTime (timePlay), formatTime (bestTime), 
