@@ -28,7 +28,7 @@ public static class Play {
 		return host.A.world.log.Skip(seen).ToList();
 	}
 
-	public static string[] repeat(int times, string[] lines) {
-		return Enumerable.Repeat(lines, times).SelectMany(l => l).ToArray();
+	public static string[] repeat(int times, params string[][] lines) {
+		return Enumerable.Repeat(lines.SelectMany(l => l), times).SelectMany(l => l).ToArray();
 	}
 }
