@@ -261,8 +261,9 @@ public class GUIController : MonoBehaviour {
 	}
 
 	protected void updateShop() {
+		int[] prices = GameManager.getGameManager ().chopperPrices;
 		for (int i = 0; i < shopLabels.Length; i++) {
-			shopLabels [i].text = engine.isChopperUnlocked (i) ? "OWNED" : "$" + GameManager.getGameManager ().chopperPrices [i];
+			shopLabels [i].text = engine.isChopperUnlocked (i) ? "OWNED" : "$" + prices [i];
 		}
 	}
 

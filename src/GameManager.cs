@@ -296,12 +296,16 @@ public class GameManager : MonoBehaviour {
 	}
 
 	//each level has its own board, named by its key
+	protected string currentLeaderboard() {
+		return getCurrentLevelPrefab ().GetComponent<ChopperLevel> ().levelKey;
+	}
+
 	public void showCurrentLeaderboard() {
-		GameServices.showLeaderboard (getCurrentLevelPrefab ().GetComponent<ChopperLevel> ().levelKey);
+		GameServices.showLeaderboard (currentLeaderboard ());
 	}
 
 	public void sendCurrentTimeResult(float time) {
-		GameServices.reportScore (getCurrentLevelPrefab ().GetComponent<ChopperLevel> ().levelKey, time);
+		GameServices.reportScore (currentLeaderboard (), time);
 	}
 
 	public void shareChaptersResult(int levelNumber) {

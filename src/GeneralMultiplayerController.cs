@@ -11,7 +11,6 @@ public class GeneralMultiplayerController : MonoBehaviour, RoomListener {
 	protected MPUpdateListener listener;
 	protected ActionWithBool onMatch;
 	protected Action onFailure;
-	protected ActionWithFloat onProgress;
 	protected bool signedIn;
 	protected bool quickMatch;
 
@@ -19,7 +18,6 @@ public class GeneralMultiplayerController : MonoBehaviour, RoomListener {
 		this.listener = listener;
 		this.onMatch = onMatch;
 		this.onFailure = onFailure;
-		this.onProgress = onProgress;
 		GameServices.listen (this);
 	}
 

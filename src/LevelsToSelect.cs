@@ -41,9 +41,7 @@ public class LevelsToSelect : MonoBehaviour {
 
 	public void enableNextLevel(int index, LevelType type) {
 		if (index + 1 < buttons.Count && !unlockedButtons [index + 1]) {
-			int stars;
-			GameManager.getGameManager ().isLevelUnlocked (index + 1, type, out stars);
-			updateStarsForButton (index + 1, type, true, stars);
+			updateStarsForButton (index + 1, type, true, GameManager.getGameManager ().getStarsForLevel (index + 1));
 		}
 	}
 
