@@ -39,10 +39,10 @@ public class ChapterTests {
 		Host host = runAll(OPEN_LEVEL1, slow, FLY_LEVEL1);
 		Assert.Contains("finishStarsLabel: **", host.A.world.log);
 		Assert.Contains("finishMoneyLabel: $0 +13", host.A.world.log); //7 for 2 stars, 6 for the first time
-		List<string> faster = host.more(Play.repeat(1, again, FLY_LEVEL1));
+		List<string> faster = host.more(again, FLY_LEVEL1);
 		Assert.Contains("finishStarsLabel: ***", faster);
 		Assert.Contains("finishMoneyLabel: $13 +9", faster); //10 - 7 for one star more, 6 for the new best time
-		List<string> slowest = host.more(Play.repeat(1, again, slower, FLY_LEVEL1));
+		List<string> slowest = host.more(again, slower, FLY_LEVEL1);
 		Assert.Contains("finishStarsLabel: *", slowest);
 		Assert.Contains("finishMoneyLabel: $22 +2", slowest); //1 + 20% of 4, no best time
 		Assert.DoesNotContain(slowest, l => l.StartsWith("finishBestLabel") || l.StartsWith("score"));
@@ -72,7 +72,7 @@ public class ChapterTests {
 	[Fact]
 	public void Lost_panel_offers_next_and_the_best_time_of_a_finished_level() {
 		Host host = runAll(OPEN_LEVEL1, FLY_LEVEL1);
-		List<string> lost = host.more(Play.repeat(1, new[] { "tap playAgain", "wait 1" }, CRASH));
+		List<string> lost = host.more(new[] { "tap playAgain", "wait 1" }, CRASH);
 		Assert.Contains("nextButton shown", lost);
 		Assert.Contains(lost, l => l.StartsWith("lostBestLabel: BEST 3:"));
 	}
@@ -81,7 +81,7 @@ public class ChapterTests {
 	public void Space_after_a_finish_moves_to_the_next_level_and_escape_after_a_loss_returns() {
 		Host host = runAll(OPEN_LEVEL1, FLY_LEVEL1, new[] { "key Space", "wait 3" });
 		Assert.Contains("Map chopper on level 2", host.A.world.log);
-		List<string> back = host.more(Play.repeat(1, new[] { "tap levelPressed 1", "wait 1" }, CRASH, new[] { "key Escape", "wait 1" }));
+		List<string> back = host.more(new[] { "tap levelPressed 1", "wait 1" }, CRASH, new[] { "key Escape", "wait 1" });
 		Assert.Contains("titleLabel: UP THE HILL", back);
 		Assert.Contains("lostPanel hidden", back);
 		Assert.Contains("mainMenuPanel shown", back);

@@ -12,7 +12,7 @@ public class EndlessTests {
 		foreach (string line in new[] { "titleLabel: ENDLESS", "Camera moving", "pointsLabel: 2", "Chopper crashed into the water",
 			"endlessPointsLabel: POINTS 2", "endlessBestLabel: BEST 2", "endlessMoneyLabel: $0 +4", "moneyLabel: $4", "score 2 sent to endless" })
 			Assert.Contains(line, host.A.world.log);
-		List<string> worse = host.more(Play.repeat(1, new[] { "key Space", "wait 1" }, MISS_THE_FIRST));
+		List<string> worse = host.more(new[] { "key Space", "wait 1" }, MISS_THE_FIRST);
 		Assert.Contains("HANDLE LOST VICTIM", worse);
 		Assert.Contains("endlessPointsLabel: POINTS 0", worse);
 		Assert.Contains("endlessMoneyLabel: $4 +0", worse);
@@ -25,7 +25,7 @@ public class EndlessTests {
 		Assert.Contains("achievements: none", host.A.world.log);
 		Assert.Contains("leaderboard endless: empty", host.A.world.log);
 		Assert.Contains("leaderboard level1: empty", host.A.world.log);
-		List<string> shown = host.more(Play.repeat(1, new[] { "tap playEndless", "wait 1" }, PICK_TWO_AND_SINK, new[] { "tap showEndlessLeaderboard" }));
+		List<string> shown = host.more(new[] { "tap playEndless", "wait 1" }, PICK_TWO_AND_SINK, new[] { "tap showEndlessLeaderboard" });
 		Assert.Contains("leaderboard endless: PILOT A 2", shown);
 	}
 
@@ -33,7 +33,7 @@ public class EndlessTests {
 	public void Sharing_with_recording_off_hands_on_the_level_or_the_points() {
 		Host host = runAll(new[] { "tap switchRecordingOff" }, OPEN_LEVEL1, FLY_LEVEL1, new[] { "tap shareLastRecording" });
 		Assert.Contains(host.A.world.log, l => l.StartsWith("open https://example.com/share?text=I%20reached%20level%201%20"));
-		List<string> endless = host.more(Play.repeat(1, new[] { "tap playEndless", "wait 1" }, PICK_TWO_AND_SINK, new[] { "tap shareLastRecording" }));
+		List<string> endless = host.more(new[] { "tap playEndless", "wait 1" }, PICK_TWO_AND_SINK, new[] { "tap shareLastRecording" });
 		Assert.Contains(endless, l => l.StartsWith("open https://example.com/share?text=I%20rescued%202%20people"));
 		Assert.DoesNotContain("recording started", host.A.world.log);
 	}

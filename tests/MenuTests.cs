@@ -81,7 +81,7 @@ public class MenuTests {
 		Assert.Contains("inAppsProgressLabel: MONEY PUCHASED!\nYOU HAVE\n$1000 MORE", paid);
 		Assert.Contains("removeAdsLabel: ADS REMOVED!", paid);
 		Assert.Contains("removeAdsLabel: RESTORE DONE", paid);
-		Assert.DoesNotContain("interstitial ad shown", host.more(Play.repeat(1, OPEN_LEVEL1, CRASH, RETRY_AND_CRASH)));
+		Assert.DoesNotContain("interstitial ad shown", host.more(OPEN_LEVEL1, CRASH, RETRY_AND_CRASH));
 	}
 
 	[Fact]

@@ -28,6 +28,10 @@ public static class Play {
 		return host.A.world.log.Skip(seen).ToList();
 	}
 
+	public static List<string> more(this Host host, params string[][] parts) {
+		return host.more(parts.SelectMany(p => p).ToArray());
+	}
+
 	public static string[] repeat(int times, params string[][] lines) {
 		return Enumerable.Repeat(lines.SelectMany(l => l), times).SelectMany(l => l).ToArray();
 	}
