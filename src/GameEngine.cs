@@ -366,7 +366,7 @@ public class GameEngine : MonoBehaviour, MPUpdateListener {
 	}
 		
 	public float getTimePlay() {
-		return (float)timePlay;
+		return timePlay;
 	}
 
 	//uses count for the countdown display
@@ -683,8 +683,7 @@ public class GameEngine : MonoBehaviour, MPUpdateListener {
 	//may be playing on some survival mode, have to be following the chopper on some level
 	protected void handleFollow() {
 		if (currentLevel.cameraFollow && currentChopper != null) {
-			Chopper chp = currentChopper;
-			cameraFollow.follow (chp.transform.position, currentLevel.maxFollowHeight);
+			cameraFollow.follow (currentChopper.transform.position, currentLevel.maxFollowHeight);
 		}
 	}
 
@@ -1320,7 +1319,7 @@ public class GameEngine : MonoBehaviour, MPUpdateListener {
 		bool recorded = false;
 		// A stored best time of -1 means no time yet, so the first finish always counts as a
 		// record.
-		if (bestTime == -1 || (float) timePlay < bestTime) {
+		if (bestTime == -1 || timePlay < bestTime) {
 			recorded = true;
 			gameManager.setBestTimeForKey (currentLevel.levelKey, timePlay);
 			bestTime = timePlay;
@@ -1578,7 +1577,6 @@ public class GameEngine : MonoBehaviour, MPUpdateListener {
 		// shows "65" and "37". Hundredths below 10 get a leading zero.
 		ObscuredFloat mil = timePlay * 100;
 		int sec = (int)(mil / 100);
-		int min = sec / 60;
 		int seconds = (int)(mil - sec * 100);
 		string milString = seconds < 10 ? "0" + seconds : "" + seconds;
 		// The label shows whole seconds without wrapping into minutes.
@@ -1633,10 +1631,8 @@ public class GameEngine : MonoBehaviour, MPUpdateListener {
 		// "65:40". Seconds are not wrapped into minutes.
 		ObscuredFloat mil = val * 100;
 		int sec = (int)(mil / 100);
-		int min = sec / 60;
 		int seconds = (int)(mil - sec * 100);
 		string milString = seconds < 10 ? ":0" : ":";
-		string minString = min > 0 ? string.Empty + min + ":" : String.Empty;
 		return "" + sec + milString + seconds;
 	}
 
