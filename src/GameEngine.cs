@@ -1573,14 +1573,14 @@ public class GameEngine : MonoBehaviour, MPUpdateListener {
 			timePlay += Time.deltaTime;
 		}
 
-		// Example: timePlay 65.37 gives mil 6537, sec 65 and seconds 6537-6500=37, so the label
-		// shows "65" and "37". Hundredths below 10 get a leading zero.
-		ObscuredFloat mil = timePlay * 100;
-		int sec = (int)(mil / 100);
-		int seconds = (int)(mil - sec * 100);
-		string milString = seconds < 10 ? "0" + seconds : "" + seconds;
+		// Example: timePlay 65.37 gives totalHundredths 6537, sec 65 and hundredths 6537-6500=37, so
+		// the label shows "65" and "37". Hundredths below 10 get a leading zero.
+		ObscuredFloat totalHundredths = timePlay * 100;
+		int sec = (int)(totalHundredths / 100);
+		int hundredths = (int)(totalHundredths - sec * 100);
+		string hundredthsString = hundredths < 10 ? "0" + hundredths : "" + hundredths;
 		// The label shows whole seconds without wrapping into minutes.
-		guiController.setTimeLabel(sec.ToString(), milString);
+		guiController.setTimeLabel(sec.ToString(), hundredthsString);
 	}
 
 	protected void playClip(AudioClip clp) {
@@ -1629,11 +1629,11 @@ public class GameEngine : MonoBehaviour, MPUpdateListener {
 	protected string formatTime(float val) {
 		// Same split as updateTime, as one string. Example: 5.07 becomes "5:07" and 65.4 becomes
 		// "65:40". Seconds are not wrapped into minutes.
-		ObscuredFloat mil = val * 100;
-		int sec = (int)(mil / 100);
-		int seconds = (int)(mil - sec * 100);
-		string milString = seconds < 10 ? ":0" : ":";
-		return "" + sec + milString + seconds;
+		ObscuredFloat totalHundredths = val * 100;
+		int sec = (int)(totalHundredths / 100);
+		int hundredths = (int)(totalHundredths - sec * 100);
+		string separator = hundredths < 10 ? ":0" : ":";
+		return "" + sec + separator + hundredths;
 	}
 
 	protected void resetTime() {
