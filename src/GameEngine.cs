@@ -41,7 +41,7 @@ public class GameEngine : MonoBehaviour, MPUpdateListener {
 	protected float lastCountTime; //used for counting before start
 	protected float confirmationTimeout = 30; //time for opponent to agree to start a game
 	protected bool opponentFinished;
-	protected bool meConfirmed, opponentConfirmed;//used to check if the confirchopper start dialog is confirmed already
+	protected bool meConfirmed, opponentConfirmed;//used to check if the start confirmation dialog is confirmed already
 	protected bool tokenSent; //for syncing with google if too many operations are queued
 	protected int newRecordMoneyPremium = 6;
 	protected int lastCollectedByOpponentMountainIndex = -1;
@@ -52,7 +52,7 @@ public class GameEngine : MonoBehaviour, MPUpdateListener {
 	protected float nextLevelFinishMoneyFactor = 0.2f; //money for stars finish = factor * money for stars rated (this is factor)
 	protected bool waitingForConfirmation;
 	protected float waitingForConfirmationStart;
-	protected bool dontGoTOMainMenu;
+	protected bool dontGoToMainMenu;
 	protected bool waiting;
 	public Transform mainMenuChopper;
 	protected GameObject menuChopper;
@@ -73,7 +73,7 @@ public class GameEngine : MonoBehaviour, MPUpdateListener {
 	protected bool everyplayActive;
 	protected int mainMenuShown;
 
-	protected float addDelayVal = 0.6f; //time before showing the add after chopper is dead
+	protected float adDelayVal = 0.6f; //time before showing the ad after chopper is dead
 
 	protected Vector3 moveVector = new Vector3(1, 1, 0);
 
@@ -452,10 +452,10 @@ public class GameEngine : MonoBehaviour, MPUpdateListener {
 	public void restoreTransactions() {
 		hideSettings ();
 		guiController.hideRemoveAds ("OPERATION IN PROGRESS...", false);
-		gameManager.restoreTransactions (new OnActionDone (restoreS), new OnMoneyPurchased (onRemoveAdsSuccess), new OnActionDone (onNotToRestore), new OnActionDone (onRemoveAdsFailed));
+		gameManager.restoreTransactions (new OnActionDone (onRestoreDone), new OnMoneyPurchased (onRemoveAdsSuccess), new OnActionDone (onNotToRestore), new OnActionDone (onRemoveAdsFailed));
 	}
 
-	public void restoreS() {
+	public void onRestoreDone() {
 		guiController.hideRemoveAds ("RESTORE DONE", false);
 	}
 
@@ -650,12 +650,12 @@ public class GameEngine : MonoBehaviour, MPUpdateListener {
 		guiController.showAndHideBlack(0.5f);
 		// The level is destroyed and the main menu shown after the 0.5 s fade, so the swap happens
 		// while the screen is dark.
-		StartCoroutine (scheduledHideWhenBAcking (0.5f));
+		StartCoroutine (scheduledHideWhenBacking (0.5f));
 		setThumbnailsActive (false);
 		hideAndroidBottomBar();
 	}
 
-	IEnumerator scheduledHideWhenBAcking(float time) {
+	IEnumerator scheduledHideWhenBacking(float time) {
 		yield return new WaitForSeconds (time);
 		guiController.hideResults();
 		guiController.hideCurrentPanel();
@@ -928,7 +928,7 @@ public class GameEngine : MonoBehaviour, MPUpdateListener {
 		guiController.updateSettings (music, sound);
 	}
 
-	//when user confirmch changes in settings - save them and use
+	//when user confirms changes in settings - save them and use
 	public void confirmSettings() {
 		gameManager.setMusicAndSound (music, sound);
 		hideSettings ();
@@ -1181,18 +1181,18 @@ public class GameEngine : MonoBehaviour, MPUpdateListener {
 		hideHglight ();
 		guiController.audio.Stop ();
 		currentState = GameState.LOST;
-		showDeleyedAdd (addDelayVal);
+		showDelayedAd (adDelayVal);
 		StartCoroutine(scheduledShowFinalPanel(0.5f));
 		// Points are reported only in endless mode; chapter crashes report the level title
 		// instead.
 		int currP = currentLevel.isEndless () ? currentLevel.getCurrentPoints () : 0;
-		string andContent = String.Empty;
+		string content = String.Empty;
 		if (currentLevel.isEndless ()) {
-			andContent = "Scored " + currP + " in endless mode!";
+			content = "Scored " + currP + " in endless mode!";
 		} else {
-			andContent = "Stunning crash on " + currentLevel.getLevelTitle () + "!";
+			content = "Stunning crash on " + currentLevel.getLevelTitle () + "!";
 		}
-		handleEveryplayEnded (andContent, 1.6f);
+		handleEveryplayEnded (content, 1.6f);
 	}
 
 	//show panel with results after chopper is dead
@@ -1350,8 +1350,8 @@ public class GameEngine : MonoBehaviour, MPUpdateListener {
 			guiController.showEndMultiplayer(opponentFinished, formatTime(timePlay), formatTime(bestTime));
 			guiController.hideBackFromMultiplayer ();
 			if (!opponentFinished) {
-				int winns = gameManager.increaseMultiplayerWins ();
-				sendCurrentPointResult (getMultiplayerWinsTableId (), winns);
+				int wins = gameManager.increaseMultiplayerWins ();
+				sendCurrentPointResult (getMultiplayerWinsTableId (), wins);
 			} else {
 			}
 
@@ -1393,9 +1393,9 @@ public class GameEngine : MonoBehaviour, MPUpdateListener {
 				currentStars, gameManager.getCurrentMoney (), money);
 			gameManager.increaseMoney (money);
 			guiController.showTotalMoney (gameManager.getCurrentMoney (), false);
-			string andContent = "Finished " + currentLevel.getLevelTitle() + " in " + formatTime(timePlay) + "!";
+			string content = "Finished " + currentLevel.getLevelTitle() + " in " + formatTime(timePlay) + "!";
 			// Recording continues 3 s past the finish before it stops.
-			handleEveryplayEnded (andContent, 3f);
+			handleEveryplayEnded (content, 3f);
 			hideAndroidBottomBar ();
 
 		}
@@ -1430,11 +1430,11 @@ public class GameEngine : MonoBehaviour, MPUpdateListener {
 	}
 
 	//shows the advertisement after the given delay
-	protected void showDeleyedAdd(float time) {
-		StartCoroutine (showScheduledAdd (time));
+	protected void showDelayedAd(float time) {
+		StartCoroutine (showScheduledAd (time));
 	}
 
-	IEnumerator showScheduledAdd(float time) {
+	IEnumerator showScheduledAd(float time) {
 		yield return new WaitForSeconds (time);
 		gameManager.showInterstitialIfNeeded ();
 	}
@@ -1717,9 +1717,9 @@ public class GameEngine : MonoBehaviour, MPUpdateListener {
 		guiController.hideCurrentPanel ();
 		guiController.backupPrevPanel ();
 		multiplayerController.sendRefuseMessage ();
-		// dontGoTOMainMenu makes the coming LeftRoomConfirmed destroy the level without switching
+		// dontGoToMainMenu makes the coming LeftRoomConfirmed destroy the level without switching
 		// to the main menu. It is cleared there after one use.
-		dontGoTOMainMenu = true;
+		dontGoToMainMenu = true;
 		StartCoroutine(scheduledLeaveRoom(0.1f));
 	}
 
@@ -1747,7 +1747,7 @@ public class GameEngine : MonoBehaviour, MPUpdateListener {
 		meConfirmed = false;
 		waitingForConfirmation = false;
 		guiController.showOpponentRefused ();
-		dontGoTOMainMenu = true;
+		dontGoToMainMenu = true;
 		multiplayerController.leaveRoom ();
 	}
 
@@ -1807,7 +1807,7 @@ public class GameEngine : MonoBehaviour, MPUpdateListener {
 	public void PlayerFinished(string senderId, float finalTime) {
 	}
 
-	public void onWantPlayMultiplier(bool host) {
+	public void onWantPlayMultiplayer(bool host) {
 		hostingGame = host;
 		meConfirmed = false;
 		opponentConfirmed = false;
@@ -1821,10 +1821,10 @@ public class GameEngine : MonoBehaviour, MPUpdateListener {
 		Debug.Log ("Left room confirmed");
 		destroyLevel ();
 		// The flag is consumed by every room-leave confirmation, whichever path set it.
-		if (!dontGoTOMainMenu) {
+		if (!dontGoToMainMenu) {
 			showMainMenu ();
 		}
-		dontGoTOMainMenu = false;
+		dontGoToMainMenu = false;
 	}
 
 	protected void showMainMenu() {

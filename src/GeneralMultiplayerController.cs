@@ -106,7 +106,7 @@ public class GeneralMultiplayerController : MonoBehaviour, RoomListener {
 		} else if (quickMatch) {
 			onMatch (isHost ());
 		} else {
-			listener.onWantPlayMultiplier (isHost ());
+			listener.onWantPlayMultiplayer (isHost ());
 		}
 	}
 

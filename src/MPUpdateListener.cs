@@ -3,7 +3,7 @@ public interface MPUpdateListener {
 	void UpdateReceived(string participantId, float posX, float posY, float speed, ChopperState state, int lastOpponentCollected);
 	void onConfirmationReceived();
 	void onConfirmationRefused();
-	void onWantPlayMultiplier(bool host);
+	void onWantPlayMultiplayer(bool host);
 	void LeftRoomConfirmed();
 	void PlayerLeftRoom(string participantId);
 	void notifyInvitationReceived(bool shouldaccept);
