@@ -196,8 +196,6 @@ public class GameEngine : MonoBehaviour, MPUpdateListener {
 	}
 
 	protected void setThumbnailsActive(bool flag) {
-		if (flag) {
-		}
 		foreach (EveryplayAnimatedThumbnail everyplayThumbnail in everyplayThumbnails) {
 			if (everyplayThumbnail.enabled != flag)
 				everyplayThumbnail.enabled = flag;
@@ -229,8 +227,6 @@ public class GameEngine : MonoBehaviour, MPUpdateListener {
 	public void ThumbnailReadyAtFilePathDelegate(string filePath) {
 		Debug.Log ("Thumbnail loaded at path: " + filePath);
 		thumbnailPath = filePath;
-		if (!Everyplay.IsRecording ()) {
-		}
 	}
 
 	public void ThumbnailSuccess(Texture2D texture) {
@@ -1352,7 +1348,6 @@ public class GameEngine : MonoBehaviour, MPUpdateListener {
 			if (!opponentFinished) {
 				int wins = gameManager.increaseMultiplayerWins ();
 				sendCurrentPointResult (getMultiplayerWinsTableId (), wins);
-			} else {
 			}
 
 		} else {
